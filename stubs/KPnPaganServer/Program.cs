@@ -68,9 +68,9 @@ namespace KPnPaganServer
                 throw new FaultException("Sesion no iniciada");
         }
 
-        static string[] Columns(string provider)
+        static object[] Columns(string provider)
         {
-            return Run("PRAGMA table_info(" + provider + ")").Select(c => (string)((object[])c)[1]).ToArray();
+            return Run("PRAGMA table_info(" + provider + ")").Select(c => ((object[])c)[1]).ToArray();
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)

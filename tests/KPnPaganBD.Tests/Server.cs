@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace KPnPaganBD.Tests
+{
+    /// <summary>The stand-in server of stubs/ as a mono process on a free port of localhost.</summary>
+    public sealed class Server : IDisposable
+    {
+        public readonly string Port;
+        Process process;
+
+        public Server()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            Port = ((IPEndPoint)free.LocalEndpoint).Port.ToString();
+            free.Stop();
+            Start();
+        }
+
+        public void Start()
+        {
+            string folder = Path.GetDirectoryName(new Uri(typeof(Server).Assembly.CodeBase).LocalPath);
+            process = Process.Start(new ProcessStartInfo("mono", Path.Combine(folder, "KPnPaganServer.exe") + " " + Port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            for (DateTime end = DateTime.Now.AddSeconds(30); ; Thread.Sleep(100))
+            {
+                try
+                {
+                    using (new TcpClient("localhost", int.Parse(Port)))
+                        return;
+                }
+                catch (SocketException) when (DateTime.Now < end)
+                {
+                }
+            }
+        }
+
+        public void Kill()
+        {
+            process.Kill();
+            process.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            Kill();
+        }
+
+        /// <summary>A client connected and logged in as the seeded user.</summary>
+        public KPnPagan Login()
+        {
+            KPnPagan client = new KPnPagan();
+            client.Set_Appserver("localhost", Port);
+            object data;
+            string error;
+            Assert.Equal(0, client.ProgramLogin(new object[] { "ADMIN", "kactus" }, out data, out error));
+            return client;
+        }
+    }
+}
