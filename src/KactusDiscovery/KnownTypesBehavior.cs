@@ -20,7 +20,7 @@ namespace KactusDiscovery
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
-            List<Type> types = new List<Type>(knownTypes ?? new Type[0]);
+            List<Type> types = new List<Type>(knownTypes);
             types.AddRange(operation.KnownTypes);
             return base.CreateSerializer(type, name, ns, types);
         }
