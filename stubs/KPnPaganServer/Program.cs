@@ -19,15 +19,14 @@ namespace KPnPaganServer
 
         static void Main(string[] args)
         {
-            string port = args.Length > 0 ? args[0] : "8523";
+            string address = "net.tcp://localhost:" + (args.Length > 0 ? args[0] : "8523") + "/IKPnPaganWCF";
             db = new SqliteConnection("Data Source=:memory:");
             db.Open();
             Run(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.sql")));
             ServiceHost host = new ServiceHost(typeof(Service));
-            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IKPnPaganWCF), new NetTcpBinding(SecurityMode.None),
-                "net.tcp://localhost:" + port + "/IKPnPaganWCF"));
+            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IKPnPaganWCF), new NetTcpBinding(SecurityMode.None), address));
             host.Open();
-            Console.WriteLine("KPnPaganServer listening on net.tcp://localhost:" + port + "/IKPnPaganWCF");
+            Console.WriteLine("KPnPaganServer listening on " + address);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
 
