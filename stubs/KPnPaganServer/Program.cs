@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using KactusDiscovery;
 using KPnPaganBD.ServiceReference;
 using Mono.Data.Sqlite;
@@ -25,6 +26,8 @@ namespace KPnPaganServer
             Run(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.sql")));
             ServiceHost host = new ServiceHost(typeof(Service));
             KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IKPnPaganWCF), new NetTcpBinding(SecurityMode.None), address));
+            // Mono's default lets only ten sessions in at once; an eleventh client waits.
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 100 });
             host.Open();
             Console.WriteLine("KPnPaganServer listening on " + address);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
