@@ -55,9 +55,8 @@ namespace KPnPaganBD
             Set_Appserver(g_valueA, g_valueB);
             int result = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
-            // ProgramLogin returns 1 for a rejected login; the server's error text is raised to
-            // the COM client. A return of 0 from a swallowed transport failure does not throw
-            // here, so the retry that follows may run on a channel without a session.
+            // ProgramLogin returns 1 for a rejected login or a failed transport; the error text
+            // is raised to the COM client, so no retry follows on a channel without a session.
             if (result == 1)
             {
                 throw (new COMException(g_Txterror));
@@ -66,12 +65,16 @@ namespace KPnPaganBD
 
         /// <summary>
         /// Stores the endpoint values for later reconnects and replaces the channel. The previous
-        /// channel is not closed here.
+        /// channel, often faulted, is aborted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             // The session-required contract means each new channel starts without a login;
             // ProgramLogin must follow before other calls.
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKPnPaganWCF>(valueA, valueB).Channel;
@@ -119,11 +122,13 @@ namespace KPnPaganBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationObjectFaultedException ex)
             {
-                // CommunicationException covers a dropped session: the channel is rebuilt and the
-                // login replayed, then the call is retried exactly once. A failure on the retry
-                // escapes this method unwrapped, since it is thrown outside the try block.
+                // A channel that had already faulted (a dropped session) never sent the delta: the
+                // channel is rebuilt and the login replayed, then the call is retried exactly once.
+                // A failure on the retry escapes this method unwrapped, since it is thrown outside
+                // the try block. Other transport errors and timeouts may come after the server
+                // applied the delta, so they are not retried.
                 InicializaServer();
                 rowResp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (rowResp == null)
@@ -137,16 +142,7 @@ namespace KPnPaganBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                rowResp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rowResp == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return rowResp;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -379,13 +375,13 @@ namespace KPnPaganBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -583,11 +579,11 @@ namespace KPnPaganBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationObjectFaultedException ex)
             {
-                // EjecutarSQL is the only custom method that reconnects and retries on both
-                // transport errors and timeouts. The statement may run twice if the first attempt
-                // reached the server.
+                // EjecutarSQL is the only custom method that reconnects and retries, and only when
+                // the channel had already faulted, so the statement never reached the server. Other
+                // transport errors and timeouts may come after the server ran it: no retry.
                 InicializaServer();
                 object[] arrData = (object[])pDataIN;
                 object[] arrDataOut;
@@ -597,12 +593,7 @@ namespace KPnPaganBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] arrData = (object[])pDataIN;
-                object[] arrDataOut;
-                int iResp = com.EjecutarSQL(arrData, out arrDataOut, out pStError);
-                pDataOUT = arrDataOut;
-                return iResp;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

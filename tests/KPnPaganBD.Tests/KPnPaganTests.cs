@@ -27,6 +27,7 @@ namespace KPnPaganBD.Tests
             Assert.Equal(new object[] { "ADMIN", "Administrador" }, ((object[])data).Take(2));
             Assert.Equal(1, client.ProgramLogin(new object[] { "ADMIN", "wrong" }, out data, out error));
             Assert.Equal("Usuario o clave no valida", error);
+            server.WhileBusy(client, () => Assert.Equal(1, client.ProgramLogin(new object[] { "ADMIN", "kactus" }, out data, out error)));
         }
 
         [Fact]
@@ -68,6 +69,7 @@ namespace KPnPaganBD.Tests
             delta = new object[] { new object[] { "W1", "again.exe" }, new object[] { "W3", "d.exe" } };
             Assert.NotEqual(DBNull.Value, client.AS_ApplyUpdates("PROGRAMAS", delta, 0, out count, ref owner));
             Assert.Equal(1, count);
+            server.WhileBusy(client, () => Assert.Throws<COMException>(() => client.AS_ApplyUpdates("PROGRAMAS", new object[] { new object[] { "W4", "e.exe" } }, 0, out count, ref owner)));
         }
 
         [Fact]
@@ -80,6 +82,7 @@ namespace KPnPaganBD.Tests
             Assert.Equal(new object[] { new object[] { 2L } }, (object[])rows);
             Assert.Equal(1, client.EjecutarSQL(new object[] { "SELEC 1" }, out rows, out error));
             Assert.Contains("syntax error", error);
+            server.WhileBusy(client, () => Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "INSERT INTO SALIDAS VALUES ('E1', '')" }, out rows, out error)));
         }
 
         [Fact]

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -64,6 +66,24 @@ namespace KPnPaganBD.Tests
             string error;
             Assert.Equal(0, client.ProgramLogin(new object[] { "ADMIN", "kactus" }, out data, out error));
             return client;
+        }
+
+        /// <summary>
+        /// Runs call while another session keeps the database busy for about two seconds, with the
+        /// calls on client's channel timing out after 200 ms meanwhile; returns once it is free.
+        /// </summary>
+        public void WhileBusy(KPnPagan client, Action call)
+        {
+            KPnPagan busy = Login();
+            object rows;
+            string error;
+            busy.EjecutarSQL(new object[] { "SELECT 1" }, out rows, out error);
+            Thread slow = new Thread(() => busy.EjecutarSQL(new object[] { "WITH RECURSIVE n(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM n WHERE x < 8000000) SELECT COUNT(*) FROM n" }, out rows, out error));
+            slow.Start();
+            Thread.Sleep(300);
+            ((IContextChannel)typeof(KPnPagan).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromMilliseconds(200);
+            call();
+            slow.Join();
         }
     }
 }
