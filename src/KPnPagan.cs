@@ -9,7 +9,7 @@ namespace KPnPaganBD
     [ComVisible(true)]
     public interface IKPnPagan
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -42,8 +42,8 @@ namespace KPnPaganBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// Rebuilds the channel from the last endpoint values and replays the last login data. Both
@@ -52,7 +52,7 @@ namespace KPnPaganBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             int result = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
             // ProgramLogin returns 1 for a rejected login or a failed transport; the error text
@@ -67,17 +67,17 @@ namespace KPnPaganBD
         /// Stores the endpoint values for later reconnects and replaces the channel. The previous
         /// channel, often faulted, is aborted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
             // The session-required contract means each new channel starts without a login;
             // ProgramLogin must follow before other calls.
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKPnPaganWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKPnPaganWCF>(host, port).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
