@@ -361,10 +361,10 @@ namespace KPnPaganBD
                 // replayed by InicializaServer.
                 g_data_in = p_data_in;
                 int iResp;
-                object[] arrData;
-                object[] arrDataOut = (object[])p_data_in;
-                iResp = com.ProgramLogin(arrDataOut, out arrData, out p_txtError);
-                p_data_out = arrData;
+                object[] arrDataOut;
+                object[] arrDataIn = (object[])p_data_in;
+                iResp = com.ProgramLogin(arrDataIn, out arrDataOut, out p_txtError);
+                p_data_out = arrDataOut;
                 return iResp;
             }
             catch (FaultException ex)
