@@ -351,7 +351,7 @@ namespace KPnPaganBD
 
         #endregion
 
-        #region IKPnPaganBD Members
+        #region IKPnPagan Members
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -519,8 +519,7 @@ namespace KPnPaganBD
             try
             {
                 object[] arrData = (object[])pDataIN;
-                int iResp = com.GenerarRMT(arrData);
-                return iResp;
+                return com.GenerarRMT(arrData);
             }
             catch (FaultException ex)
             {
